@@ -11,7 +11,7 @@ public sealed record Session(
     string HostSessionId,
     string WaitingFor,
     DateTimeOffset LastActivity,
-    Step LatestStep,
+    Step? LatestStep,
     string Summary,
     IReadOnlyList<Worker> Workers,
     string TranscriptPath)
