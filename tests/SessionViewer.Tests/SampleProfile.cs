@@ -77,8 +77,14 @@ internal sealed class SampleProfile : IDisposable
 
     /// <summary>A transcript line as the CLI writes it, with tags left unescaped.</summary>
     public static string Line(string type, int minutesAgo, object message) => JsonSerializer.Serialize(
-        new { type, timestamp = DateTimeOffset.Now.AddMinutes(-minutesAgo).ToString("O"), message },
+        new { type, timestamp = At(minutesAgo), message },
         new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
+
+    /// <summary>An assistant line that reports a failed API call instead of a reply.</summary>
+    public static string ApiError(int minutesAgo = 5) =>
+        $"{{\"type\":\"assistant\",\"isApiErrorMessage\":true,\"timestamp\":\"{At(minutesAgo)}\"}}";
+
+    public static string At(int minutesAgo) => DateTimeOffset.Now.AddMinutes(-minutesAgo).ToString("O");
 
     public void Dispose() => Directory.Delete(_root, recursive: true);
 

@@ -17,7 +17,7 @@ public sealed class SessionCatalogTests : IDisposable
             _profile.Record(id, "local_" + id, archived: id == "ended");
         }
         _profile.Transcript("ended", Reply("done"));
-        _profile.Transcript("error", Reply("first"), Line("assistant", 1, new { content = "overloaded" }).Replace("}", ",\"isApiErrorMessage\":true}"));
+        _profile.Transcript("error", Reply("first", 2), ApiError(1));
         _profile.Transcript("blocked", ToolCall("t1", "AskUserQuestion", new { question = "Which?" }));
         _profile.Transcript("answered", ToolCall("t2", "ExitPlanMode", new { }), ToolResult("t2"));
         _profile.Transcript("idle", Prompt("hi"), Reply("hello"));
