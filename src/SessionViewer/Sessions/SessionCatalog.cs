@@ -38,6 +38,7 @@ public sealed class SessionCatalog
     public void Refresh()
     {
         var now = DateTimeOffset.Now;
+        var since = (now - Window).UtcDateTime;
         var records = _appSessions.Read();
         var threads = _threads.Read();
         var sessions = new List<Session>();
@@ -49,7 +50,7 @@ public sealed class SessionCatalog
                 // Top level only: the workers' transcripts sit in subfolders and are not sessions.
                 foreach (var path in Directory.EnumerateFiles(project, "*.jsonl", SearchOption.TopDirectoryOnly))
                 {
-                    if (File.GetLastWriteTimeUtc(path) > (now - Window).UtcDateTime)
+                    if (File.GetLastWriteTimeUtc(path) > since)
                     {
                         sessions.Add(ReadSession(path, records, threads));
                     }
@@ -86,7 +87,7 @@ public sealed class SessionCatalog
 
         return _transcripts.Read(path, state =>
         {
-            var latest = state.Steps.Count > 0 ? state.Steps[^1] : null;
+            var latest = state.Steps.LastOrDefault();
             var waitingFor = "";
             SessionState sessionState;
             if (!isLive)
@@ -145,8 +146,7 @@ public sealed class SessionCatalog
         {
             var agentId = Path.GetFileNameWithoutExtension(path)["agent-".Length..];
             var (description, agentType, toolUseId) = ReadMeta(Path.Combine(folder, $"agent-{agentId}.meta.json"));
-            var (lastActivity, latest) = _transcripts.Read(path, state =>
-                (state.LastActivity, state.Steps.Count > 0 ? state.Steps[^1] : null));
+            var (lastActivity, latest) = _transcripts.Read(path, state => (state.LastActivity, state.Steps.LastOrDefault()));
             workers.Add(new Worker(
                 agentId,
                 description.Length > 0 ? description : agentId,
