@@ -42,6 +42,17 @@ public sealed class JsonFileCacheTests : IDisposable
     }
 
     [Fact]
+    public void AThreadFileOfTheWrongShapeGivesNoEntryOrAnEmptyTitle()
+    {
+        Directory.CreateDirectory(_profile.ThreadsFolder);
+        File.WriteAllText(Path.Combine(_profile.ThreadsFolder, "number.json"), "{\"session_id\":5}");
+        File.WriteAllText(Path.Combine(_profile.ThreadsFolder, "array.json"), "[\"t\"]");
+        File.WriteAllText(Path.Combine(_profile.ThreadsFolder, "t.json"), "{\"session_id\":\"t\",\"title\":3}");
+
+        Assert.Equal("", Assert.Single(_threads.Read()).Value.Title);
+    }
+
+    [Fact]
     public void OnlyJsonTrueMarksAThreadResolvedOrARecordArchived()
     {
         Directory.CreateDirectory(_profile.ThreadsFolder);

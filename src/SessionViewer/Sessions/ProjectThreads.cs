@@ -30,13 +30,11 @@ public sealed class ProjectThreads
 
     private static ProjectThreadValue? Parse(JsonElement root)
     {
-        // Missing or null session_id gives null; a non-string value makes GetString throw.
-        if (!root.TryGetProperty("session_id", out var sessionIdElement) || sessionIdElement.GetString() is not { } sessionId)
+        // A root that is not an object, or a session_id that is missing or not a string, gives null.
+        if (AppSessionRecords.GetStringOrNull(root, "session_id") is not { } sessionId)
             return null;
 
-        var title = root.TryGetProperty("title", out var titleElement)
-            ? titleElement.GetString() ?? string.Empty
-            : string.Empty;
+        var title = AppSessionRecords.GetStringOrNull(root, "title") ?? string.Empty;
         // Only JSON true counts; "true" strings or 1 read as unresolved.
         var isResolved = root.TryGetProperty("resolved", out var resolved) &&
                          resolved.ValueKind == JsonValueKind.True;
