@@ -9,7 +9,7 @@ namespace SessionViewer.Components.Shared;
 /// Hands focus to the native Claude app at the session as you opened it there.
 ///
 /// The link is the documented claude:// scheme. A plain anchor did nothing, because Photino cannot
-/// navigate outside its own window and link behaviour is not hooked (PhotinoLinkBehaviors is not set),
+/// navigate outside its own window and link behaviour is not hooked,
 /// so this goes through Process.Start, which is what lets macOS run the registered handler.
 /// </summary>
 public class OpenInClaude : ComponentBase
